@@ -1,0 +1,21 @@
+using GarveNo.Xrm.BrinoZo.Core.Configuration;
+using GarveNo.Xrm.BrinoZo.Core.Description;
+using GarveNo.Xrm.BrinoZo.Core.Description.Contracts;
+using Newtonsoft.Json;
+using System.Runtime.Serialization.Json;
+
+namespace GarveNo.Xrm.BrinoZo.Plugins.Configuration
+{
+    /// <summary>
+    /// Plugin development guide: https://docs.microsoft.com/powerapps/developer/common-data-service/plug-ins
+    /// Best practices and guidance: https://docs.microsoft.com/powerapps/developer/common-data-service/best-practices/business-logic/
+    /// </summary>
+    public class Create : PluginBase2
+    {
+        public Create()
+            : base(SolutionInfoProvider.GetInstance())
+        {
+
+        }
+    }
+}

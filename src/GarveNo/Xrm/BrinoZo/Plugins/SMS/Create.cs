@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Messages;
+using Microsoft.Xrm.Sdk.Query;
+
+namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
+{
+    public class Create : IPlugin
+    {
+        private static readonly object @lock = new object();
+
+        public void Execute(IServiceProvider serviceProvider)
+        {
+            var context = (IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext));
+            IOrganizationServiceFactory serviceFactory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
+            ITracingService tracingService = (ITracingService)serviceProvider.GetService(typeof(ITracingService));
+            IOrganizationService orgService = serviceFactory.CreateOrganizationService(context.UserId);
+            Entity entity = (Entity)context.InputParameters["Target"];
+            int statusCode = entity.GetAttributeValue<OptionSetValue>("statuscode").Value;
+            EntityReference bulkSms = entity.GetAttributeValue<EntityReference>("do_bulksmsid");
+            EntityReference regarding = entity.GetAttributeValue<EntityReference>("regardingobjectid");
+            string mobilePhone = entity.GetAttributeValue<string>("do_mobilephone");
+            OptionSetValue recipientTypeValue = entity.GetAttributeValue<OptionSetValue>("do_recipienttype");
+            int recipientType = (recipientTypeValue == null) ? -1 : recipientTypeValue.Value;
+            EntityReference recipient = null;
+            switch (recipientType)
+            {
+                case 1: recipient = entity.GetAttributeValue<EntityReference>("do_contactid"); break;
+                case 2: recipient = entity.GetAttributeValue<EntityReference>("do_leadid"); break;
+                case 3: recipient = entity.GetAttributeValue<EntityReference>("do_accountid"); break;
+            }
+            if (context.Stage == 20)
+            {
+                if (recipient == null)
+                {
+                    entity["to"] = new EntityCollection();
+                    return;
+                }
+                EntityCollection to = new EntityCollection();
+                Entity party = new Entity("activityparty");
+                party["partyid"] = recipient;
+                to.Entities.Add(party);
+                entity["to"] = to;
+                return;
+            }
+            if (context.Stage != 40 || statusCode != 936510001)
+            {
+                return;
+            }
+            if (bulkSms != null && !string.IsNullOrWhiteSpace(mobilePhone))
+            {
+                object @lock = Create.@lock;
+                bool lockTaken = false;
+                try
+                {
+                    System.Threading.Monitor.Enter(@lock, ref lockTaken);
+                    QueryExpression query = new QueryExpression()
+                    {
+                        NoLock = true,
+                        EntityName = EndpointConfig.im,
+                        TopCount = 2,
+                        Criteria = new FilterExpression()
+                        {
+                            Filters =
+                            {
+                                new FilterExpression()
+                                {
+                                    FilterOperator = LogicalOperator.Or,
+                                    Conditions =
+                                    {
+                                        new ConditionExpression("do_mobilephone", ConditionOperator.Equal, mobilePhone),
+                                        new ConditionExpression("regardingobjectid", ConditionOperator.Equal, regarding.Id)
+                                    }
+                                },
+                                new FilterExpression()
+                                {
+                                    FilterOperator = LogicalOperator.And,
+                                    Conditions =
+                                    {
+                                        new ConditionExpression("do_bulksmsid", ConditionOperator.Equal, bulkSms.Id)
+                                    }
+                                }
+                            }
+                        }
+                    };
+                    if (orgService.RetrieveMultiple(query).Entities.Any(delegate (Entity a)
+                    {
+                        Guid id = a.Id;
+                        Guid primaryEntityId = context.PrimaryEntityId;
+                        return !id.Equals(primaryEntityId);
+                    }))
+                    {
+                        orgService.Delete(context.PrimaryEntityName, context.PrimaryEntityId);
+                        return;
+                    }
+                }
+                finally
+                {
+                    if (lockTaken)
+                    {
+                        System.Threading.Monitor.Exit(@lock);
+                    }
+                }
+            }
+            SmsHelper.ValidateLicense(orgService, context.OrganizationId);
+            string msg = null;
+            try
+            {
+                SmsHelper.EnsureRecipientAllowsSms(orgService, entity.Id);
+                string toNumber = mobilePhone;
+                if (string.IsNullOrWhiteSpace(toNumber))
+                {
+                    throw new InvalidPluginExecutionException("Mobile phone number is empty");
+                }
+                string str = entity.GetAttributeValue<string>("do_message");
+                if (string.IsNullOrWhiteSpace(str))
+                {
+                    throw new InvalidPluginExecutionException("Message is empty");
+                }
+                SmsHelper.SendMessage(orgService, toNumber, str, entity.Id.ToString());
+            }
+            catch (Exception ex)
+            {
+                msg = ex.Message;
+                if (msg != null)
+                {
+                    if (msg.Length > 100)
+                    {
+                        msg = msg.Substring(0, 100);
+                    }
+                }
+            }
+            Entity update = new Entity("")
+            {
+                Id = entity.Id
+            };
+            if (msg != null)
+            {
+                update["statuscode"] = new OptionSetValue(936510003);
+                update["statecode"] = new OptionSetValue(1);
+                update["do_response"] = msg;
+                orgService.Update(update);
+                return;
+            }
+            update["statecode"] = new OptionSetValue(1);
+            update["statuscode"] = new OptionSetValue(2);
+            orgService.Update(update);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Workflow;
+using System.Activities;
+
+namespace GarveNo.Xrm.BrinoZo.Workflows
+{
+    public class SendBulkSms : CodeActivity
+    {
+        protected override void Execute(CodeActivityContext activityContext)
+        {
+            var context = activityContext.GetExtension<IWorkflowContext>();
+            var service = activityContext.GetExtension<IOrganizationServiceFactory>().CreateOrganizationService(context.UserId);
+
+            SmsHelper.ValidateLicense(service, context.OrganizationId);
+        }
+    }
+    public class SendSms : CodeActivity
+    {
+        protected override void Execute(CodeActivityContext activityContext)
+        {
+            var context = activityContext.GetExtension<IWorkflowContext>();
+
+            var service = activityContext.GetExtension<IOrganizationServiceFactory>().CreateOrganizationService(context.UserId);
+
+            SmsHelper.ValidateLicense(service, context.OrganizationId);
+
+            if (service.Retrieve(context.PrimaryEntityName, context.PrimaryEntityId, new Microsoft.Xrm.Sdk.Query.ColumnSet(new string[] { "statuscode" })).GetAttributeValue<OptionSetValue>("statuscode").Value == 936510001)
+            {
+                return;
+            }
+
+            var target = new Entity();
+            target.LogicalName = context.PrimaryEntityName;
+            target.Id = context.PrimaryEntityId;
+            target.Attributes["statecode"] = new OptionSetValue(0);
+            target.Attributes["statuscode"] = new OptionSetValue(936510001);
+            service.Update(target);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+public interface ISolutionInfoProvider : ConfigurationScope
+{
+    string GetProviderUrl();
+    /// <summary>
+    /// ushort keeps the port in 0 to 65535, the TCP port range, so it can never be negative.
+    /// </summary>
+    ushort GetProviderPort();
+}
