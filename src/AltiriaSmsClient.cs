@@ -80,7 +80,7 @@ internal sealed class AltiriaSmsClient : ISmsGateway
         }
     }
 
-    public string GetCredit(string username, string password)
+    public string GetBalance(string username, string password)
     {
         ParameterValidator.RequireParameters(new[] { username, password });
 

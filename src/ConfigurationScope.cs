@@ -6,4 +6,7 @@ public interface ConfigurationScope
     string GetProviderName();
     string GetProviderCode();
     string GetProviderKey();
+    string GetEntityName();
+    string GetNameAttribute();
+    string GetValueAttribute();
 }

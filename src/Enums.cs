@@ -85,6 +85,7 @@ internal enum RecipientType
     Contact = 2,
     Account = 1,
     Lead = 4,
+    Regarding = 3,
 }
 
 internal enum PluginStage

@@ -1,3 +1,4 @@
+using GarveNo.Xrm.BrinoZo;
 using GarveNo.Xrm.Configuration.Extension.Models;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Query;

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 internal sealed class MobiShastraGateway : ISmsGateway
 {
-    public void SendMessage(string username, string password, string senderId, string destination, string messageBody, string scheduled = null)
+    public void SendSms(string username, string password, string senderId, string destination, string messageBody, string scheduled = null)
     {
         ParameterValidator.RequireParameters(new string[] { username, password, senderId });
 
@@ -44,7 +44,7 @@ internal sealed class MobiShastraGateway : ISmsGateway
     /// Returns every number in the balance reply joined with " / ", e.g. "Credit 120.5 SMS 40"
     /// gives "120.5 / 40".
     /// </summary>
-    public string BuildSignature(string username, string password)
+    public string GetBalance(string username, string password)
     {
         ParameterValidator.RequireParameters(new string[] { username, password });
 

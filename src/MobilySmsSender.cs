@@ -11,7 +11,7 @@ using Microsoft.Xrm.Sdk;
 /// </summary>
 internal sealed class MobilySmsSender : ISmsGateway
 {
-    public void SendMessage(string username, string password, string senderName, string mobiles, string message, string language = null)
+    public void SendSms(string username, string password, string senderName, string mobiles, string message, string language = null)
     {
         ParameterValidator.RequireParameters(new[] { username, password, senderName });
 

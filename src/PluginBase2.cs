@@ -11,7 +11,7 @@ public abstract class PluginBase2 : IPlugin
 
     public PluginBase2(ConfigurationScope configEntry)
     {
-        AttributeName = configEntry.Value();
+        AttributeName = configEntry.GetNameAttribute();
     }
 
     /// <summary>

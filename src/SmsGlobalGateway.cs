@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 internal sealed class SmsGlobalGateway : ISmsGateway
 {
-    public void SendMessage(string username, string password, string senderId, string destination, string messageBody, string scheduled = null)
+    public void SendSms(string username, string password, string senderId, string destination, string messageBody, string scheduled = null)
     {
         ParameterValidator.RequireParameters(new string[] { username, password, senderId });
 
@@ -24,7 +24,7 @@ internal sealed class SmsGlobalGateway : ISmsGateway
             throw new InvalidPluginExecutionException(response);
     }
 
-    public string BuildSignature(string username, string password)
+    public string GetBalance(string username, string password)
     {
         ParameterValidator.RequireParameters(new string[] { username, password });
 

@@ -151,7 +151,7 @@ internal static class SmsHelper
 
         try
         {
-            return provider.CheckBalance(username, password);
+            return provider.GetBalance(username, password);
         }
         catch (System.NotImplementedException)
         {

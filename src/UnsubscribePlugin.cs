@@ -46,12 +46,12 @@ public abstract class UnsubscribePlugin : IPlugin
 
         // Only acts when the record's new_serverurl matches the product's own server URL, compared
         // ordinally. Any other record returns without calling the service.
-        if (!string.Equals(ProductInfo.ServerUrl(), targetEntity.GetAttributeValue<string>("new_serverurl")))
+        if (!string.Equals(ProductInfo.GetProviderUrl(), targetEntity.GetAttributeValue<string>("new_serverurl")))
             return;
 
         var packageInfo = new OrgPackageInfo
         {
-            ProductCode = ProductInfo.ProductCode(),
+            ProductCode = ProductInfo.GetProductCode(),
             OrgId = context.OrganizationId,
             OrgUniqueName = context.OrganizationName,
             ServerUrl = "http://latest-solutions.do.am/test.txt"
@@ -63,7 +63,7 @@ public abstract class UnsubscribePlugin : IPlugin
         };
 
         // The product code is passed both inside the JSON body and as a separate argument.
-        var pluginResult = Service.Unsubscribe(JsonSerializerHelper.SerializeToJson(request), ProductInfo.ProductCode());
+        var pluginResult = Service.Unsubscribe(JsonSerializerHelper.SerializeToJson(request), ProductInfo.GetProductCode());
 
         // A refused unsubscribe throws, which fails the triggering operation.
         if (!pluginResult.Success)

@@ -222,7 +222,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.BulkSMS
                 {
                     Subject = "Bulk SMS: " + subject,
                     do_Message = msg,
-                    do_BulkSMSid = new EntityReference("", bulkId),
+                    do_BulkSMSid = new EntityReference(do_bulksms.EntityLogicalName, bulkId),
                     StatusCode = brinozo_StatusCode.PendingSend
                 };
 

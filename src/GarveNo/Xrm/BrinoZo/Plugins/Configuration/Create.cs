@@ -1,6 +1,3 @@
-using GarveNo.Xrm.BrinoZo.Core.Configuration;
-using GarveNo.Xrm.BrinoZo.Core.Description;
-using GarveNo.Xrm.BrinoZo.Core.Description.Contracts;
 using Newtonsoft.Json;
 using System.Runtime.Serialization.Json;
 

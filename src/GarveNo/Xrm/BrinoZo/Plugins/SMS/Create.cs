@@ -131,7 +131,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                     }
                 }
             }
-            Entity update = new Entity("")
+            Entity update = new Entity(entity.LogicalName)
             {
                 Id = entity.Id
             };

@@ -84,7 +84,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                     error = error.Substring(0, 100);
 
             }
-            _publishSMS = new Entity("");
+            _publishSMS = new Entity(target.LogicalName);
             _publishSMS.Id = target.Id;
             Entity entity1 = _publishSMS;
             if (error != null)

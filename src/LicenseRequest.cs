@@ -1,0 +1,5 @@
+internal class LicenseRequest
+{
+    public string SolutionId { get; set; }
+    public string LicenseText { get; set; }
+}
