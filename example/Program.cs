@@ -2,8 +2,10 @@ using System;
 using System.Activities;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using Crm;
+using Gateways;
 using Microsoft.Xrm.Sdk;
 
 /// <summary>
@@ -35,36 +37,42 @@ internal static class Program
 
         crm.Seed(scenario.GetProperty("records").EnumerateArray().Select(Record).ToArray());
 
-        foreach (var operation in scenario.GetProperty("operations").EnumerateArray())
+        using (new GatewayProxy(new Registration()))
         {
-            var record = Record(operation);
-            var kind = operation.GetProperty("do").GetString();
-            Console.WriteLine("> " + kind + " " + record.LogicalName + " " + record.Id);
-            var traced = crm.Trace.Count;
-            try
-            {
-                switch (kind)
-                {
-                    case "create": crm.Service().Create(record); break;
-                    case "update": crm.Service().Update(record); break;
-                    case "delete": crm.Service().Delete(record.LogicalName, record.Id); break;
-                    case "workflow": crm.RunWorkflow((CodeActivity)Activator.CreateInstance(assembly.GetType(operation.GetProperty("activity").GetString(), true)), record.LogicalName, record.Id); break;
-                    default: throw new NotSupportedException("Unknown operation " + kind);
-                }
-                Console.WriteLine("  ok");
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("  error: " + e.Message);
-            }
-            foreach (var line in crm.Trace.Skip(traced))
-                Console.WriteLine("  trace: " + line);
+            foreach (var operation in scenario.GetProperty("operations").EnumerateArray())
+                Run(crm, assembly, operation);
         }
 
         Console.WriteLine("records:");
         foreach (var record in crm.Records.OrderBy(r => r.LogicalName))
             Console.WriteLine("  " + record.LogicalName + " " + record.Id + " " + string.Join(", ", record.Attributes.OrderBy(a => a.Key).Select(a => a.Key + "=" + Show(a.Value))));
         return 0;
+    }
+
+    private static void Run(Organization crm, Assembly assembly, JsonElement operation)
+    {
+        var record = Record(operation);
+        var kind = operation.GetProperty("do").GetString();
+        Console.WriteLine("> " + kind + " " + record.LogicalName + " " + record.Id);
+        var traced = crm.Trace.Count;
+        try
+        {
+            switch (kind)
+            {
+                case "create": crm.Service().Create(record); break;
+                case "update": crm.Service().Update(record); break;
+                case "delete": crm.Service().Delete(record.LogicalName, record.Id); break;
+                case "workflow": crm.RunWorkflow((CodeActivity)Activator.CreateInstance(assembly.GetType(operation.GetProperty("activity").GetString(), true)), record.LogicalName, record.Id); break;
+                default: throw new NotSupportedException("Unknown operation " + kind);
+            }
+            Console.WriteLine("  ok");
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("  error: " + e.Message);
+        }
+        foreach (var line in crm.Trace.Skip(traced))
+            Console.WriteLine("  trace: " + line);
     }
 
     private static Entity Record(JsonElement element)

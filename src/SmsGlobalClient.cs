@@ -3,6 +3,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using GarveNo.Xrm.BrinoZo.Helpers;
+using Microsoft.Xrm.Sdk;
 
 /// <summary>
 /// SMSGlobal's REST API. Every request carries the MAC authorization that the API asks for: an
@@ -41,11 +42,18 @@ internal sealed class SmsGlobalClient
             webClient.Encoding = Encoding.UTF8;
             webClient.Headers[HttpRequestHeader.Accept] = "application/json";
             webClient.Headers[HttpRequestHeader.Authorization] = Authorization(method, path);
-            if (body == null)
-                return webClient.DownloadString("https://" + Host + path);
+            try
+            {
+                if (body == null)
+                    return webClient.DownloadString("https://" + Host + path);
 
-            webClient.Headers[HttpRequestHeader.ContentType] = "application/json";
-            return webClient.UploadString("https://" + Host + path, method, body);
+                webClient.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return webClient.UploadString("https://" + Host + path, method, body);
+            }
+            catch (WebException ex)
+            {
+                throw new InvalidPluginExecutionException(ex.Message);
+            }
         }
     }
 
