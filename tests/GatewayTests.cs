@@ -102,6 +102,18 @@ public class GatewayTests
     }
 
     [Fact]
+    public void Deleting_a_registration_of_another_server_leaves_the_registration_service_alone()
+    {
+        var crm = Host.Crm();
+        var registration = new Entity("new_registration", Guid.NewGuid()) { ["new_serverurl"] = "https://other.example" };
+        crm.Seed(registration);
+
+        crm.Service().Delete("new_registration", registration.Id);
+
+        Assert.Empty(crm.All("new_registration"));
+    }
+
+    [Fact]
     public void Deleting_the_registration_of_this_server_is_refused_by_the_registration_service()
     {
         var crm = Host.Crm();

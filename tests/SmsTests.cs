@@ -92,18 +92,6 @@ public class SmsTests
         Assert.Equal("This recipient is marked as \"Do Not Allow\" SMS.", error.Message);
     }
 
-    [Fact]
-    public void Deleting_a_registration_of_another_server_leaves_the_registration_service_alone()
-    {
-        var crm = Host.Crm();
-        var registration = new Entity("new_registration", Guid.NewGuid()) { ["new_serverurl"] = "https://other.example" };
-        crm.Seed(registration);
-
-        crm.Service().Delete("new_registration", registration.Id);
-
-        Assert.Empty(crm.All("new_registration"));
-    }
-
     internal static Entity Pending(string phone) =>
         new Entity("brinozo") { ["statuscode"] = new OptionSetValue(936510001), ["do_mobilephone"] = phone, ["do_message"] = "Hi" };
 

@@ -309,36 +309,8 @@ namespace Crm
             return copy;
         }
 
-        private sealed class Step
-        {
-            public Step(IPlugin plugin, string message, string entity, int stage, string preImageName)
-            {
-                Plugin = plugin;
-                Message = message;
-                Entity = entity;
-                Stage = stage;
-                PreImageName = preImageName;
-            }
+        private sealed record Step(IPlugin Plugin, string Message, string Entity, int Stage, string PreImageName);
 
-            public IPlugin Plugin { get; }
-            public string Message { get; }
-            public string Entity { get; }
-            public int Stage { get; }
-            public string PreImageName { get; }
-        }
-
-        private sealed class Posted
-        {
-            public Posted(EntityReference record, object page, Guid userId)
-            {
-                Record = record;
-                Page = page;
-                UserId = userId;
-            }
-
-            public EntityReference Record { get; }
-            public object Page { get; }
-            public Guid UserId { get; }
-        }
+        private sealed record Posted(EntityReference Record, object Page, Guid UserId);
     }
 }

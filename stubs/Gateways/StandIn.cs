@@ -9,33 +9,12 @@ using System.Threading.Tasks;
 
 namespace Gateways
 {
-    public sealed class Account
+    public sealed record Account(string User, string Password, decimal Balance)
     {
-        public Account(string user, string password, decimal balance)
-        {
-            User = user;
-            Password = password;
-            Balance = balance;
-        }
-
-        public string User { get; }
-        public string Password { get; }
-        public decimal Balance { get; set; }
+        public decimal Balance { get; set; } = Balance;
     }
 
-    public sealed class Message
-    {
-        public Message(string sender, string recipient, string text)
-        {
-            Sender = sender;
-            Recipient = recipient;
-            Text = text;
-        }
-
-        public string Sender { get; }
-        public string Recipient { get; }
-        public string Text { get; }
-    }
+    public sealed record Message(string Sender, string Recipient, string Text);
 
     public enum Outcome
     {
@@ -121,19 +100,8 @@ namespace Gateways
                 .ToDictionary(p => Uri.UnescapeDataString(p[0].Replace('+', ' ')), p => p.Length > 1 ? Uri.UnescapeDataString(p[1].Replace('+', ' ')) : "");
     }
 
-    internal sealed class Response
+    internal sealed record Response(int Status, string ContentType, string Body)
     {
-        public Response(int status, string contentType, string body)
-        {
-            Status = status;
-            ContentType = contentType;
-            Body = body;
-        }
-
-        public int Status { get; }
-        public string ContentType { get; }
-        public string Body { get; }
-
         public static Response Text(string body, int status = 200) => new Response(status, "text/plain", body);
 
         public static Response Json(object body, int status = 200) => new Response(status, "application/json", System.Text.Json.JsonSerializer.Serialize(body));
