@@ -37,6 +37,7 @@ internal sealed class SmsGlobalClient
     private string Call(string method, string resource, string body)
     {
         var path = "/" + version + "/" + resource;
+        var url = "https://" + Host + path;
         using (var webClient = new NoKeepAliveWebClient())
         {
             webClient.Encoding = Encoding.UTF8;
@@ -45,10 +46,10 @@ internal sealed class SmsGlobalClient
             try
             {
                 if (body == null)
-                    return webClient.DownloadString("https://" + Host + path);
+                    return webClient.DownloadString(url);
 
                 webClient.Headers[HttpRequestHeader.ContentType] = "application/json";
-                return webClient.UploadString("https://" + Host + path, method, body);
+                return webClient.UploadString(url, method, body);
             }
             catch (WebException ex)
             {

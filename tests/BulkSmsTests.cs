@@ -100,9 +100,9 @@ public class BulkSmsTests
         Assert.Empty(crm.All("brinozo"));
     }
 
-    internal static Entity Endpoint() => new Entity("serviceendpoint", Guid.NewGuid()) { ["name"] = EndpointConfig.ServiceEndpointName };
+    private static Entity Endpoint() => new Entity("serviceendpoint", Guid.NewGuid()) { ["name"] = EndpointConfig.ServiceEndpointName };
 
-    internal static Guid StaticList(Organization crm, int memberType, params Entity[] members)
+    private static Guid StaticList(Organization crm, int memberType, params Entity[] members)
     {
         var list = new Entity("list", Guid.NewGuid()) { ["type"] = false, ["membertype"] = memberType };
         crm.Seed(list);
@@ -111,7 +111,7 @@ public class BulkSmsTests
         return list.Id;
     }
 
-    internal static Guid Bulk(Organization crm, Guid? listId) =>
+    private static Guid Bulk(Organization crm, Guid? listId) =>
         crm.Service().Create(new Entity("do_bulksms")
         {
             ["do_subject"] = "Offers",

@@ -92,7 +92,7 @@ public class SmsTests
         Assert.Equal("This recipient is marked as \"Do Not Allow\" SMS.", error.Message);
     }
 
-    internal static Entity Pending(string phone) =>
+    private static Entity Pending(string phone) =>
         new Entity("brinozo") { ["statuscode"] = new OptionSetValue(936510001), ["do_mobilephone"] = phone, ["do_message"] = "Hi" };
 
     private static Guid To(Organization crm, Guid id) =>

@@ -19,6 +19,7 @@ namespace Crm
         private readonly List<Step> steps = new List<Step>();
         private readonly Dictionary<Type, IPlugin> plugins = new Dictionary<Type, IPlugin>();
         private readonly Dictionary<string, Type> proxyTypes = new Dictionary<string, Type>();
+        private readonly Dictionary<string, string> primaryIds = new Dictionary<string, string>();
         private readonly Queue<Posted> posted = new Queue<Posted>();
         private Dictionary<string, List<Entity>> tables = new Dictionary<string, List<Entity>>();
         private bool listening;
@@ -56,15 +57,8 @@ namespace Crm
                     throw e.InnerException;
                 }
                 plugins[pluginType] = plugin;
-            }
-            if (pluginType.Assembly.GetCustomAttribute<ProxyTypesAssemblyAttribute>() != null)
-            {
-                foreach (var type in pluginType.Assembly.GetTypes().Where(t => typeof(Entity).IsAssignableFrom(t)))
-                {
-                    var name = type.GetCustomAttribute<EntityLogicalNameAttribute>()?.LogicalName;
-                    if (name != null)
-                        proxyTypes[name] = type;
-                }
+                if (pluginType.Assembly.GetCustomAttribute<ProxyTypesAssemblyAttribute>() != null)
+                    AddProxyTypes(pluginType.Assembly);
             }
             steps.Add(new Step(plugin, message, entity, stage, preImageName));
         }
@@ -279,14 +273,31 @@ namespace Crm
         private Entity Find(string entityName, Guid id) =>
             Table(entityName).FirstOrDefault(e => e.Id == id) ?? throw new InvalidPluginExecutionException(entityName + " With Id = " + id + " Does Not Exist");
 
-        private string PrimaryIdName(string entityName) =>
-            (proxyTypes.TryGetValue(entityName, out var type) ? type.GetProperty("Id", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetCustomAttribute<AttributeLogicalNameAttribute>()?.LogicalName : null)
-            ?? entityName + "id";
+        /// <summary>
+        /// Learns each early-bound class of the assembly, and its primary id attribute from the
+        /// attribute on its Id.
+        /// </summary>
+        private void AddProxyTypes(Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes().Where(t => typeof(Entity).IsAssignableFrom(t)))
+            {
+                var name = type.GetCustomAttribute<EntityLogicalNameAttribute>()?.LogicalName;
+                if (name == null)
+                    continue;
+                proxyTypes[name] = type;
+                var primaryId = type.GetProperty("Id", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetCustomAttribute<AttributeLogicalNameAttribute>()?.LogicalName;
+                if (primaryId != null)
+                    primaryIds[name] = primaryId;
+            }
+        }
+
+        private string PrimaryIdName(string entityName) => primaryIds.TryGetValue(entityName, out var primaryId) ? primaryId : entityName + "id";
 
         private Entity Project(Entity record, ColumnSet columns)
         {
             var copy = new Entity(record.LogicalName, record.Id);
-            foreach (var attribute in record.Attributes.Where(a => columns.AllColumns || columns.Columns.Contains(a.Key) || a.Key == PrimaryIdName(record.LogicalName)))
+            var primaryId = PrimaryIdName(record.LogicalName);
+            foreach (var attribute in record.Attributes.Where(a => columns.AllColumns || columns.Columns.Contains(a.Key) || a.Key == primaryId))
                 copy[attribute.Key] = attribute.Value;
             return Typed(copy);
         }

@@ -46,7 +46,7 @@ namespace Crm
 
         private bool Matches(Entity record, FilterExpression filter)
         {
-            var parts = filter.Conditions.Select(c => Holds(record, c)).Concat(filter.Filters.Select(f => Matches(record, f)));
+            var parts = filter.Conditions.Select(c => Holds(record, c)).Concat(filter.Filters.Select(f => Matches(record, f))).ToList();
             return filter.FilterOperator == LogicalOperator.And ? parts.All(p => p) : !parts.Any() || parts.Any(p => p);
         }
 

@@ -80,7 +80,7 @@ namespace Gateways
                     using (var tls = new SslStream(network))
                     {
                         await tls.AuthenticateAsServerAsync(certificate);
-                        var request = await Request.Read(tls, host, ReadHead);
+                        var request = await Request.Read(tls, host);
                         Response response;
                         try
                         {
@@ -102,7 +102,7 @@ namespace Gateways
             }
         }
 
-        private static async Task<string> ReadHead(Stream stream)
+        internal static async Task<string> ReadHead(Stream stream)
         {
             var head = new List<byte>();
             var one = new byte[1];

@@ -81,9 +81,9 @@ namespace Gateways
         /// </summary>
         public Dictionary<string, string> Fields => Form(Body);
 
-        internal static async Task<Request> Read(Stream stream, string host, Func<Stream, Task<string>> readHead)
+        internal static async Task<Request> Read(Stream stream, string host)
         {
-            var lines = (await readHead(stream)).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            var lines = (await GatewayProxy.ReadHead(stream)).Split(new[] { "\r\n" }, StringSplitOptions.None);
             var start = lines[0].Split(' ');
             var request = new Request { Host = host, Method = start[0], Path = start[1] };
             foreach (var line in lines.Skip(1))
