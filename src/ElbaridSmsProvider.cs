@@ -46,15 +46,15 @@ internal sealed class ElbaridSmsProvider : ISmsGateway
         }
         var submitClient = new ElbaridSoapClient(header);
         res = submitClient.TemplateSms(Sent);
-        // The gateway replies with a status code followed by "#!#"; if the marker is missing,
-        // IndexOf returns -1 and Substring throws ArgumentOutOfRangeException.
+        // The gateway replies with a status code followed by "#!#"; a reply without the marker is
+        // an error.
         result = res.IndexOf("#!#", StringComparison.Ordinal);
 
         while (true)
         {
             // Only a leading status of "0" counts as success; any other status surfaces the whole
             // raw reply as the plug-in error.
-            if (res.Substring(0, result).Equals("0"))
+            if (result >= 0 && res.Substring(0, result).Equals("0"))
                 break;
             throw new InvalidPluginExecutionException(res);
         }

@@ -41,9 +41,9 @@ internal sealed class GviSmsProvider : ISmsGateway
                     new XElement("affiliateCode", apiId),
                     new XElement("authenticationCode", apiSecret),
                     new XElement("messageType", "text"),
-                    new XElement("recipientList", new XElement("recipient"),
+                    new XElement("recipientList",
                         new XElement("message", messageBody),
-                        new XElement("msisdn", to)))
+                        new XElement("recipient", new XElement("msisdn", to))))
             );
             document.Save(memoryStream);
 

@@ -42,11 +42,11 @@ internal class ReferenceCollectionConverter : JsonConverter
             return;
         }
 
-        // When Parse is false the collection is written by the serializer's own handling rather
+        // When Parse is false the references are written by the serializer's own handling rather
         // than as numbers.
         if (!v.Parse)
         {
-            serializer.Serialize(writer, v);
+            serializer.Serialize(writer, v.Values);
             return;
         }
 
@@ -67,7 +67,7 @@ internal class ReferenceCollectionConverter : JsonConverter
         }
         else if (reader.TokenType == Newtonsoft.Json.JsonToken.Null)
         {
-            return serializer.Deserialize<ReferenceCollection>(reader);
+            return null;
         }
 
         throw new JsonSerializationException(string.Format("Token type '{0}' not supported, expecting Array or Null", reader.TokenType));

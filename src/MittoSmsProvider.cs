@@ -59,8 +59,10 @@ internal sealed class MittoSmsProvider : ISmsGateway
             }
             catch (WebException exp)
             {
-                // exp.Response is null for failures without an HTTP response, such as DNS or
-                // timeout errors, in which case this line throws NullReferenceException.
+                // Failures without an HTTP response, such as DNS or timeout errors, carry only the
+                // exception message.
+                if (exp.Response == null)
+                    throw new InvalidPluginExecutionException(exp.Message);
                 var sr = new StreamReader(exp.Response.GetResponseStream());
                 using (sr)
                     throw new InvalidPluginExecutionException(GetErrorDescription(sr.ReadToEnd()));
@@ -88,18 +90,21 @@ internal sealed class MittoSmsProvider : ISmsGateway
             }
             catch (Exception ex)
             {
-                // Only a WebException is absorbed; anything else, such as a JSON parse error, is
-                // rethrown with its stack trace intact.
+                // Only a WebException with an HTTP response is absorbed; anything else, such as a
+                // JSON parse error or a timeout, is rethrown with its stack trace intact.
                 switch (ex as WebException)
                 {
                     case null:
                         throw;
 
-                    case WebException webException:
+                    case WebException webException when webException.Response != null:
                         var sr = new StreamReader(webException.Response.GetResponseStream());
                         using (sr)
                             result = sr.ReadToEnd();
                         break;
+
+                    default:
+                        throw;
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Crm;
 using GarveNo.Xrm.BrinoZo;
 using Gateways;
@@ -76,6 +77,16 @@ public class GatewayTests
             Assert.Equal(message, error.Message);
         }
         Assert.Empty(gateway.Outbox);
+    }
+
+    [Fact]
+    public void Mitto_out_of_reach_reports_the_network_error()
+    {
+        using (new GatewayProxy())
+        {
+            Assert.StartsWith("The proxy tunnel request", Assert.Throws<InvalidPluginExecutionException>(() => SmsHelper.SendMessage(Crm("Mitto"), Phone, "Hi")).Message);
+            Assert.StartsWith("The proxy tunnel request", Assert.Throws<WebException>(() => SmsHelper.GetProviderResponse(Crm("Mitto"))).Message);
+        }
     }
 
     [Theory]

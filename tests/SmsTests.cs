@@ -37,8 +37,10 @@ public class SmsTests
         Assert.Empty(crm.All("brinozo"));
     }
 
-    [Fact]
-    public void A_bulk_duplicate_is_deleted_before_the_licence_check()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void A_bulk_duplicate_is_deleted_before_the_licence_check(bool regarding)
     {
         var crm = Host.Crm();
         var bulk = new EntityReference("do_bulksms", Guid.NewGuid());
@@ -46,7 +48,8 @@ public class SmsTests
         crm.Seed(first);
         var duplicate = Pending("+966500000001");
         duplicate["do_bulksmsid"] = bulk;
-        duplicate["regardingobjectid"] = new EntityReference("contact", Guid.NewGuid());
+        if (regarding)
+            duplicate["regardingobjectid"] = new EntityReference("contact", Guid.NewGuid());
 
         crm.Service().Create(duplicate);
 

@@ -58,7 +58,7 @@ namespace Gateways
             var message = XDocument.Parse(request.Body).Root;
             var recipients = message.Element("recipientList");
             var account = Find((string)message.Element("affiliateCode"), (string)message.Element("authenticationCode"));
-            switch (Send(account, null, (string)recipients.Element("msisdn"), (string)recipients.Element("message")))
+            switch (Send(account, null, (string)recipients.Element("recipient")?.Element("msisdn"), (string)recipients.Element("message")))
             {
                 case Outcome.Sent: return Result("0", "Message accepted");
                 case Outcome.WrongCredentials: return Result("1", "Authentication failed");
