@@ -94,9 +94,6 @@ internal sealed class MittoSmsProvider : ISmsGateway
                 // JSON parse error or a timeout, is rethrown with its stack trace intact.
                 switch (ex as WebException)
                 {
-                    case null:
-                        throw;
-
                     case WebException webException when webException.Response != null:
                         var sr = new StreamReader(webException.Response.GetResponseStream());
                         using (sr)

@@ -17,7 +17,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             ITracingService tracingService = (ITracingService)serviceProvider.GetService(typeof(ITracingService));
             IOrganizationService orgService = serviceFactory.CreateOrganizationService(context.UserId);
             Entity entity = (Entity)context.InputParameters["Target"];
-            int statusCode = entity.GetAttributeValue<OptionSetValue>("statuscode") == null ? -1 : entity.GetAttributeValue<OptionSetValue>("statuscode").Value;
+            int statusCode = entity.GetAttributeValue<OptionSetValue>("statuscode")?.Value ?? -1;
             EntityReference bulkSms = entity.GetAttributeValue<EntityReference>("do_bulksmsid");
             EntityReference regarding = entity.GetAttributeValue<EntityReference>("regardingobjectid");
             string mobilePhone = entity.GetAttributeValue<string>("do_mobilephone");
@@ -70,7 +70,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                                     Conditions =
                                     {
                                         new ConditionExpression("do_mobilephone", ConditionOperator.Equal, mobilePhone),
-                                        new ConditionExpression("regardingobjectid", ConditionOperator.Equal, regarding == null ? Guid.Empty : regarding.Id)
+                                        new ConditionExpression("regardingobjectid", ConditionOperator.Equal, regarding?.Id ?? Guid.Empty)
                                     }
                                 },
                                 new FilterExpression()
