@@ -19,11 +19,11 @@ public abstract class ExtensionPlugin : PluginBase
         System.Collections.Generic.Dictionary<string, string> parameters);
 
     /// <summary>
-    /// When useBarCreds is true (the default) the secondary client is used, otherwise the primary
+    /// When useSecondaryClient is true (the default) the secondary client is used, otherwise the primary
     /// one.
     /// </summary>
-    protected ExtensionPlugin(ISolutionInfoProvider solutionInfo, bool useBarCreds = true) : base(solutionInfo) =>
-        Licensing = useBarCreds ? (RegistrationApiClient)new SecondaryRegistrationClient() : new PrimaryRegistrationClient();
+    protected ExtensionPlugin(ISolutionInfoProvider solutionInfo, bool useSecondaryClient = true) : base(solutionInfo) =>
+        Licensing = useSecondaryClient ? (RegistrationApiClient)new SecondaryRegistrationClient() : new PrimaryRegistrationClient();
 
     protected ushort ProductCode => config.GetProductCode();
 

@@ -9,7 +9,7 @@ public interface ISolutionInfoProvider : ConfigurationScope
     string GetEntityLogicalName();
     string GetSubjectAttribute();
     string GetDescriptionAttribute();
-    string __nb18b53910b4c36bdfccc7ae7();
-    string __n8077374e54d3d25abc3beb20();
-    string __n3b7b9467d72b1c4694d68d6b();
+    string GetActionAttribute();
+    string GetActionPrefixKey();
+    string GetParametersAttribute();
 }

@@ -12,13 +12,13 @@ public abstract class UnsubscribePlugin : IPlugin
     protected readonly ISolutionInfoProvider ProductInfo;
 
     /// <summary>
-    /// When enableRemoteLogging is true (the default), the secondary client is used; otherwise the
+    /// When useSecondaryClient is true (the default), the secondary client is used; otherwise the
     /// primary client is used.
     /// </summary>
-    protected UnsubscribePlugin(ISolutionInfoProvider productInfo, bool enableRemoteLogging = true)
+    protected UnsubscribePlugin(ISolutionInfoProvider productInfo, bool useSecondaryClient = true)
     {
         ProductInfo = productInfo;
-        switch (enableRemoteLogging)
+        switch (useSecondaryClient)
         {
             case true:
                 Service = new SecondaryRegistrationClient();

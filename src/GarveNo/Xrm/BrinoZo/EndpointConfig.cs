@@ -5,10 +5,10 @@ namespace GarveNo.Xrm.BrinoZo
     /// </summary>
     internal static class EndpointConfig
     {
-        internal const bool IsReady = true;
+        internal const bool UseSecondaryClient = true;
         internal const string ServiceEndpointName = "BrinoZo Bulk SMS";
         internal const string ApiCredential = "brinozo-bulk-sms";
-        internal const string b93 = "String";
-        internal const string im = "brinozo";
+        internal const string ResultType = "String";
+        internal const string SmsEntityName = "brinozo";
     }
 }

@@ -19,11 +19,11 @@ namespace GarveNo.Xrm.BrinoZo
         public string GetProviderUrl() => "https://api.registration.example";
         public ushort GetProviderPort() => 443;
         public ushort GetProductCode() => 17;
-        public string GetEntityLogicalName() => EndpointConfig.im;
+        public string GetEntityLogicalName() => EndpointConfig.SmsEntityName;
         public string GetSubjectAttribute() => "subject";
         public string GetDescriptionAttribute() => "do_message";
-        public string __nb18b53910b4c36bdfccc7ae7() => GetNameAttribute();
-        public string __n8077374e54d3d25abc3beb20() => GetProviderKey();
-        public string __n3b7b9467d72b1c4694d68d6b() => GetValueAttribute();
+        public string GetActionAttribute() => GetNameAttribute();
+        public string GetActionPrefixKey() => GetProviderKey();
+        public string GetParametersAttribute() => GetValueAttribute();
     }
 }

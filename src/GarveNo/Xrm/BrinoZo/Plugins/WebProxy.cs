@@ -12,7 +12,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
     public class WebProxy : ExtensionPlugin
     {
         public WebProxy()
-            : base(SolutionInfoProvider.GetInstance(), EndpointConfig.IsReady)
+            : base(SolutionInfoProvider.GetInstance(), EndpointConfig.UseSecondaryClient)
         {
         }
 
@@ -25,7 +25,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
                 result = new PluginResultWrapper
                 {
                     Success = true,
-                    Type = EndpointConfig.b93,
+                    Type = EndpointConfig.ResultType,
                     Data = jsonResponse,
                     Message = "",
                     Flags = 0
@@ -63,14 +63,12 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
 
         private void UpdateServiceEndpointKey(IOrganizationService organizationService)
         {
-            IOrganizationService organizationService2 = organizationService;
             QueryExpression queryExpression = CreateQueryExpression();
             SetEntityName(queryExpression, "serviceendpoint");
-            QueryExpression queryExpression2 = queryExpression;
-            FilterExpression filterExpression = CreateFilterExpression2();
-            GetConditions3(filterExpression).Add(CreateCondition("name", ConditionOperator.Equal, EndpointConfig.ServiceEndpointName));
-            SetCriteria2(queryExpression2, filterExpression);
-            Entity entity = GetEntities2(RetrieveEntities(organizationService2, queryExpression)).FirstOrDefault<Entity>();
+            FilterExpression filterExpression = CreateFilterExpression();
+            GetConditions(filterExpression).Add(CreateCondition("name", ConditionOperator.Equal, EndpointConfig.ServiceEndpointName));
+            SetCriteria(queryExpression, filterExpression);
+            Entity entity = GetEntities(RetrieveEntities(organizationService, queryExpression)).FirstOrDefault<Entity>();
             if (entity == null)
             {
                 throw CreatePluginException(ConcatStrings("ServiceEndpoint ", EndpointConfig.ServiceEndpointName, " not found"));
@@ -99,11 +97,11 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
         {
             queryExpression.EntityName = entity;
         }
-        internal static FilterExpression CreateFilterExpression2()
+        internal static FilterExpression CreateFilterExpression()
         {
             return new FilterExpression();
         }
-        internal static DataCollection<ConditionExpression> GetConditions3(FilterExpression filterExpression)
+        internal static DataCollection<ConditionExpression> GetConditions(FilterExpression filterExpression)
         {
             return filterExpression.Conditions;
         }
@@ -111,7 +109,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
         {
             return new ConditionExpression(name, @operator, value);
         }
-        internal static void SetCriteria2(QueryExpression queryExpression, FilterExpression criteria)
+        internal static void SetCriteria(QueryExpression queryExpression, FilterExpression criteria)
         {
             queryExpression.Criteria = criteria;
         }
@@ -119,7 +117,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
         {
             return organizationService.RetrieveMultiple(query);
         }
-        internal static DataCollection<Entity> GetEntities2(EntityCollection entityCollection)
+        internal static DataCollection<Entity> GetEntities(EntityCollection entityCollection)
         {
             return entityCollection.Entities;
         }

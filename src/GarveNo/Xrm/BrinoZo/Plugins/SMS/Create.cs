@@ -58,7 +58,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                     QueryExpression query = new QueryExpression()
                     {
                         NoLock = true,
-                        EntityName = EndpointConfig.im,
+                        EntityName = EndpointConfig.SmsEntityName,
                         TopCount = 2,
                         Criteria = new FilterExpression()
                         {

@@ -7,7 +7,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.Solution
     public class Delete : UnsubscribePlugin
     {
         public Delete()
-            : base(SolutionInfoProvider.GetInstance(), EndpointConfig.IsReady)
+            : base(SolutionInfoProvider.GetInstance(), EndpointConfig.UseSecondaryClient)
         {
         }
     }
