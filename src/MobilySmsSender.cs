@@ -22,8 +22,8 @@ internal sealed class MobilySmsSender : ISmsGateway
 
         // Any character above 127 switches the whole message to four-digit hex per UTF-16 unit;
         // pure ASCII text is sent unchanged.
-        if (Validate(message))
-            message = Hex2(message);
+        if (IsUnicode(message))
+            message = ToHex(message);
 
         using (var objWebClient = new NoKeepAliveWebClient())
         {
@@ -144,20 +144,20 @@ internal sealed class MobilySmsSender : ISmsGateway
     /// Each UTF-16 code unit becomes four uppercase hex digits, high byte first, e.g. 'A' gives
     /// "0041".
     /// </summary>
-    private static string Hex2(string text)
+    private static string ToHex(string text)
     {
         var strReturn = string.Empty;
 
         for (var i = 0; i < text.Length; i++)
-            strReturn += Hex2(Convert.ToChar(text.Substring(i, 1)));
+            strReturn += ToHex(Convert.ToChar(text.Substring(i, 1)));
 
         return strReturn;
     }
 
-    private static string Hex2(char Hx)
+    private static string ToHex(char character)
     {
         // Encoding.Unicode is little-endian, so byt[0] is the low byte and byt[1] the high byte.
-        var byt = Encoding.Unicode.GetBytes(Convert.ToString(Hx));
+        var byt = Encoding.Unicode.GetBytes(Convert.ToString(character));
         // The high byte is written without padding and the low byte as two digits, so the result
         // is 2 to 4 characters long and FormatString pads it to 4.
         return FormatString(byt[1].ToString(@"X") + byt[0].ToString(@"X2"));
@@ -187,7 +187,7 @@ internal sealed class MobilySmsSender : ISmsGateway
         return strReturn;
     }
 
-    private static bool Validate(string text)
+    private static bool IsUnicode(string text)
     {
         return text.Any(c => c > 127);
     }

@@ -100,18 +100,18 @@ internal static class SmsHelper
             queryExpression.ColumnSet = new ColumnSet();
             queryExpression.NoLock = true;
             queryExpression.TopCount = 1;
-            var filterExpression1 = queryExpression.Criteria;
-            filterExpression1.FilterOperator = LogicalOperator.Or;
+            var criteria = queryExpression.Criteria;
+            criteria.FilterOperator = LogicalOperator.Or;
             var regardingFilter = new FilterExpression();
             regardingFilter.FilterOperator = LogicalOperator.And;
             regardingFilter.Conditions.Add(new ConditionExpression("regardingobjectid", ConditionOperator.Equal, entity.Id));
             regardingFilter.Conditions.Add(new ConditionExpression("do_bulksmsid", ConditionOperator.Equal, bulkSms.Id));
-            filterExpression1.AddFilter(regardingFilter);
-            var filterExpression2 = new FilterExpression();
-            filterExpression2.FilterOperator = LogicalOperator.And;
-            filterExpression2.Conditions.Add(new ConditionExpression("do_mobilephone", ConditionOperator.Equal, phoneNumber));
-            filterExpression2.Conditions.Add(new ConditionExpression("do_bulksmsid", ConditionOperator.Equal, bulkSms.Id));
-            filterExpression1.AddFilter(filterExpression2);
+            criteria.AddFilter(regardingFilter);
+            var phoneFilter = new FilterExpression();
+            phoneFilter.FilterOperator = LogicalOperator.And;
+            phoneFilter.Conditions.Add(new ConditionExpression("do_mobilephone", ConditionOperator.Equal, phoneNumber));
+            phoneFilter.Conditions.Add(new ConditionExpression("do_bulksmsid", ConditionOperator.Equal, bulkSms.Id));
+            criteria.AddFilter(phoneFilter);
             if (service
                 .RetrieveMultiple(queryExpression)
                 .Entities.Count <= 0)

@@ -144,7 +144,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.BulkSMS
 
                 int memberType = list.MemberType.Value;
 
-                var fetch = svc.CreateQuery<brinozo>()
+                var existingRecipients = svc.CreateQuery<brinozo>()
                     .Where(e => e.do_BulkSMSid.Id == bulkId)
                     .Take(20000)
                     .Select(e => e.RegardingObjectId)
@@ -203,8 +203,8 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.BulkSMS
 
                 var members = service.RetrieveMultiple(query);
 
-                createSms(service, bulkId, bulk.do_Subject, bulk.do_Message, members.Entities
-                    .Where(e => !fetch.Contains(e.Id))
+                CreateSms(service, bulkId, bulk.do_Subject, bulk.do_Message, members.Entities
+                    .Where(e => !existingRecipients.Contains(e.Id))
                     .ToArray(), memberType);
 
                 outMore = members.MoreRecords;
@@ -213,7 +213,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.BulkSMS
             }
         }
 
-        private static void createSms(IOrganizationService service, Guid bulkId, string subject, string msg, Entity[] members, int memberType)
+        private static void CreateSms(IOrganizationService service, Guid bulkId, string subject, string msg, Entity[] members, int memberType)
         {
             var requests = new System.Collections.Generic.List<Microsoft.Xrm.Sdk.Messages.CreateRequest>();
             foreach (var item in members)

@@ -3,13 +3,13 @@ using System.Linq;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Query;
 
-public abstract class PluginBase2 : IPlugin
+public abstract class UniqueNamePlugin : IPlugin
 {
     private const int PostOperationStage = 40;
 
     protected string AttributeName { get; set; }
 
-    public PluginBase2(ConfigurationScope configEntry)
+    public UniqueNamePlugin(ConfigurationScope configEntry)
     {
         AttributeName = configEntry.GetNameAttribute();
     }
@@ -27,28 +27,28 @@ public abstract class PluginBase2 : IPlugin
         
         IOrganizationService orgService = serviceFactory.CreateOrganizationService(context.UserId);
 
-        var key = (Entity)context.InputParameters["Target"];
+        var target = (Entity)context.InputParameters["Target"];
 
         // Stage 40 is post-operation. At that stage the new record already exists, and excluding
         // its Id keeps it from being deleted.
         if (context.Stage != PostOperationStage)
             return;
 
-        var orgUniqueName = key.GetAttributeValue<string>(AttributeName);
+        var name = target.GetAttributeValue<string>(AttributeName);
 
         // A blank value would match every record with an empty value, so the plugin throws instead
         // of deleting them.
-        if (string.IsNullOrWhiteSpace(orgUniqueName))
+        if (string.IsNullOrWhiteSpace(name))
             throw new InvalidPluginExecutionException(AttributeName + " is blank!");
 
-        var query = new QueryExpression(key.LogicalName);
+        var query = new QueryExpression(target.LogicalName);
         var filter = new FilterExpression {FilterOperator = LogicalOperator.And};
-        filter.Conditions.Add(new ConditionExpression(AttributeName, ConditionOperator.Equal, orgUniqueName));
+        filter.Conditions.Add(new ConditionExpression(AttributeName, ConditionOperator.Equal, name));
         query.Criteria = filter;
 
         // Deletes run one at a time under the calling user. If one delete fails, the ones before
         // it are not rolled back by this code.
-        orgService.RetrieveMultiple(query).Entities.Where(elem => elem.Id != key.Id).ToList()
+        orgService.RetrieveMultiple(query).Entities.Where(elem => elem.Id != target.Id).ToList()
             .ForEach(val => orgService.Delete(val.LogicalName, val.Id));
     }
 }
