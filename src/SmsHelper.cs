@@ -60,21 +60,21 @@ internal static class SmsHelper
             sms["subject"] = "Bulk SMS: " + subject;
             sms["do_message"] = bulkMessage;
             sms["do_bulksmsid"] = bulkSms.ToEntityReference();
-            sms["statuscode"] = new OptionSetValue(936510001);
+            sms["statuscode"] = new OptionSetValue((int)MessageDeliveryStatus.PendingSend);
             string phoneNumber = null;
             switch (recipientType)
             {
                 case RecipientType.Account:
                     {
                         sms.Attributes.Add("do_accountid", entity.ToEntityReference());
-                        sms.Attributes.Add("do_recipienttype", new OptionSetValue(3));
+                        sms.Attributes.Add("do_recipienttype", new OptionSetValue((int)RegardingObjectType.Account));
                         phoneNumber = entity.GetAttributeValue<string>("telephone1");
                         break;
                     }
                 case RecipientType.Contact:
                     {
                         sms["do_contactid"] = entity.ToEntityReference();
-                        sms["do_recipienttype"] = new OptionSetValue(1);
+                        sms["do_recipienttype"] = new OptionSetValue((int)RegardingObjectType.Contact);
                         phoneNumber = entity.GetAttributeValue<string>("mobilephone");
                         break;
                     }
@@ -86,7 +86,7 @@ internal static class SmsHelper
                 case RecipientType.Lead:
                     {
                         sms.Attributes.Add("do_leadid", entity.ToEntityReference());
-                        sms.Attributes.Add("do_recipienttype", new OptionSetValue(2));
+                        sms.Attributes.Add("do_recipienttype", new OptionSetValue((int)RegardingObjectType.Lead));
                         phoneNumber = entity.GetAttributeValue<string>("mobilephone");
                         break;
                     }
@@ -172,13 +172,13 @@ internal static class SmsHelper
         int recipientType = targetSMS.GetAttributeValue<OptionSetValue>("do_recipienttype")?.Value ?? -1;
         switch (recipientType) 
         {
-            case 1:
+            case (int)RegardingObjectType.Contact:
                 recipient = targetSMS.GetAttributeValue<EntityReference>("do_contactid");
                 break;
-            case 2:
+            case (int)RegardingObjectType.Lead:
                 recipient = targetSMS.GetAttributeValue<EntityReference>("do_leadid");
                 break;
-            case 3:
+            case (int)RegardingObjectType.Account:
                 recipient = targetSMS.GetAttributeValue<EntityReference>("do_accountid");
                 break;
         }

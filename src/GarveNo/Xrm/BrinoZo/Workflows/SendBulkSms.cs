@@ -24,7 +24,7 @@ namespace GarveNo.Xrm.BrinoZo.Workflows
 
             SmsHelper.ValidateLicense(service, context.OrganizationId);
 
-            if (service.Retrieve(context.PrimaryEntityName, context.PrimaryEntityId, new Microsoft.Xrm.Sdk.Query.ColumnSet(new string[] { "statuscode" })).GetAttributeValue<OptionSetValue>("statuscode").Value == 936510001)
+            if (service.Retrieve(context.PrimaryEntityName, context.PrimaryEntityId, new Microsoft.Xrm.Sdk.Query.ColumnSet(new string[] { "statuscode" })).GetAttributeValue<OptionSetValue>("statuscode").Value == (int)MessageDeliveryStatus.PendingSend)
             {
                 return;
             }
@@ -32,8 +32,8 @@ namespace GarveNo.Xrm.BrinoZo.Workflows
             var target = new Entity();
             target.LogicalName = context.PrimaryEntityName;
             target.Id = context.PrimaryEntityId;
-            target.Attributes["statecode"] = new OptionSetValue(0);
-            target.Attributes["statuscode"] = new OptionSetValue(936510001);
+            target.Attributes["statecode"] = new OptionSetValue((int)TaskState.Open);
+            target.Attributes["statuscode"] = new OptionSetValue((int)MessageDeliveryStatus.PendingSend);
             service.Update(target);
         }
     }

@@ -26,11 +26,11 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             EntityReference recipient = null;
             switch (recipientType)
             {
-                case 1: recipient = entity.GetAttributeValue<EntityReference>("do_contactid"); break;
-                case 2: recipient = entity.GetAttributeValue<EntityReference>("do_leadid"); break;
-                case 3: recipient = entity.GetAttributeValue<EntityReference>("do_accountid"); break;
+                case (int)RegardingObjectType.Contact: recipient = entity.GetAttributeValue<EntityReference>("do_contactid"); break;
+                case (int)RegardingObjectType.Lead: recipient = entity.GetAttributeValue<EntityReference>("do_leadid"); break;
+                case (int)RegardingObjectType.Account: recipient = entity.GetAttributeValue<EntityReference>("do_accountid"); break;
             }
-            if (context.Stage == 20)
+            if (context.Stage == (int)PluginStage.PreOperation)
             {
                 if (recipient == null)
                 {
@@ -44,7 +44,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                 entity["to"] = to;
                 return;
             }
-            if (context.Stage != 40 || statusCode != 936510001)
+            if (context.Stage != (int)PluginStage.PostOperation || statusCode != (int)MessageDeliveryStatus.PendingSend)
             {
                 return;
             }
@@ -137,14 +137,14 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             };
             if (msg != null)
             {
-                update["statuscode"] = new OptionSetValue(936510003);
-                update["statecode"] = new OptionSetValue(1);
+                update["statuscode"] = new OptionSetValue((int)MessageDeliveryStatus.Failed);
+                update["statecode"] = new OptionSetValue((int)TaskState.Completed);
                 update["do_response"] = msg;
                 orgService.Update(update);
                 return;
             }
-            update["statecode"] = new OptionSetValue(1);
-            update["statuscode"] = new OptionSetValue(2);
+            update["statecode"] = new OptionSetValue((int)TaskState.Completed);
+            update["statuscode"] = new OptionSetValue((int)MessageDeliveryStatus.Sent);
             orgService.Update(update);
         }
     }

@@ -20,7 +20,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             organizationService = serviceFactory.CreateOrganizationService(new Guid?(context.UserId));
             target = (Entity)context.InputParameters["Target"];
 
-            if (context.Stage == 20)
+            if (context.Stage == (int)PluginStage.PreOperation)
             {
                 RecipientReference = null;
                 RecipientReference = target.GetAttributeValue<EntityReference>("do_contactid");
@@ -46,13 +46,13 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                 return;
             }
 
-            if (context.Stage != 40)
+            if (context.Stage != (int)PluginStage.PostOperation)
                 return;
 
             statusCode = target.GetAttributeValue<OptionSetValue>("statuscode") == null ? -1 : target.GetAttributeValue<OptionSetValue>("statuscode").Value;
             if (statusCode < 0)
                 return;
-            if (statusCode != 936510001)
+            if (statusCode != (int)MessageDeliveryStatus.PendingSend)
                 return;
 
             SmsHelper.ValidateLicense(organizationService, context.OrganizationId);
@@ -90,14 +90,14 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             if (error != null)
             {
                 entity1["do_response"] = (object)error;
-                entity1["statecode"] = (object)new OptionSetValue(1);
-                entity1["statuscode"] = (object)new OptionSetValue(936510003);
+                entity1["statecode"] = (object)new OptionSetValue((int)TaskState.Completed);
+                entity1["statuscode"] = (object)new OptionSetValue((int)MessageDeliveryStatus.Failed);
                 organizationService.Update(entity1);
                 return;
             }
 
-            entity1["statecode"] = (object)new OptionSetValue(1);
-            entity1["statuscode"] = (object)new OptionSetValue(2);
+            entity1["statecode"] = (object)new OptionSetValue((int)TaskState.Completed);
+            entity1["statuscode"] = (object)new OptionSetValue((int)MessageDeliveryStatus.Sent);
             organizationService.Update(entity1);
             return;
         }
