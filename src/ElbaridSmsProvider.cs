@@ -19,14 +19,12 @@ internal sealed class ElbaridSmsProvider : ISmsGateway
         // passed on to the gateway as given.
         ParameterValidator.RequireParameters(new[] { apiId, apiSecret, from });
 
-        var res = string.Empty;
-        var result = 0;
         var header = new AuthHeader()
         {
             password = apiSecret,
             username = apiId
         };
-        var Sent = new Sms()
+        var sms = new Sms()
         {
             phoneNumber = to,
             message = messageBody,
@@ -41,23 +39,19 @@ internal sealed class ElbaridSmsProvider : ISmsGateway
         // sms_type_id "3"; plain ASCII stays in the message field as type "1".
         if (IsUnicode(messageBody))
         {
-            Sent.unicodeMessage = ConvertToHex(messageBody);
-            Sent.sms_type_id = "3";
+            sms.unicodeMessage = ConvertToHex(messageBody);
+            sms.sms_type_id = "3";
         }
         var submitClient = new ElbaridSoapClient(header);
-        res = submitClient.TemplateSms(Sent);
+        var res = submitClient.TemplateSms(sms);
         // The gateway replies with a status code followed by "#!#"; a reply without the marker is
         // an error.
-        result = res.IndexOf("#!#", StringComparison.Ordinal);
+        var result = res.IndexOf("#!#", StringComparison.Ordinal);
 
-        while (true)
-        {
-            // Only a leading status of "0" counts as success; any other status surfaces the whole
-            // raw reply as the plug-in error.
-            if (result >= 0 && res.Substring(0, result).Equals("0"))
-                break;
+        // Only a leading status of "0" counts as success; any other status surfaces the whole
+        // raw reply as the plug-in error.
+        if (result < 0 || !res.Substring(0, result).Equals("0"))
             throw new InvalidPluginExecutionException(res);
-        }
     }
     #endregion ISmsGateway members
 
@@ -68,7 +62,6 @@ internal sealed class ElbaridSmsProvider : ISmsGateway
     {
         ParameterValidator.RequireParameters(new[] { apiId, apiSecret });
 
-        var index = 0;
         var header = new AuthHeader()
         {
             password = apiSecret,
@@ -80,7 +73,7 @@ internal sealed class ElbaridSmsProvider : ISmsGateway
 
         // A reply without the "#!#" marker is returned whole; otherwise only the text before the
         // marker is returned.
-        index = balanceResult.IndexOf("#!#", StringComparison.Ordinal);
+        var index = balanceResult.IndexOf("#!#", StringComparison.Ordinal);
         if (index == -1)
             return balanceResult;
 

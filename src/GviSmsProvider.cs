@@ -47,14 +47,9 @@ internal sealed class GviSmsProvider : ISmsGateway
             );
             document.Save(memoryStream);
 
-            while (true)
-            {
-                data = Encoding.UTF8.GetString(memoryStream.ToArray());
-                // XDocument.Save writes a UTF-8 byte order mark, which would otherwise appear as a
-                // leading U+FEFF character in the posted body.
-                data = StripBom(data);
-                break;
-            }
+            // XDocument.Save writes a UTF-8 byte order mark, which would otherwise appear as a
+            // leading U+FEFF character in the posted body.
+            data = StripBom(Encoding.UTF8.GetString(memoryStream.ToArray()));
         }
 
         string xResult, resultText, resultCode;
@@ -75,14 +70,10 @@ internal sealed class GviSmsProvider : ISmsGateway
                 resultCode = valueDoc.XPathSelectElement("/gviRequestResult/resultCode").Value;
                 resultText = valueDoc.XPathSelectElement("/gviRequestResult/resultText").Value;
 
-                while (true)
-                {
-                    // Only resultCode "0" is success; resultText is shown when present, otherwise
-                    // the code itself.
-                    if (resultCode != "0")
-                        throw new InvalidPluginExecutionException(resultText ?? $"Unexpected result code: {resultCode}");
-                    break;
-                }
+                // Only resultCode "0" is success; resultText is shown when present, otherwise
+                // the code itself.
+                if (resultCode != "0")
+                    throw new InvalidPluginExecutionException(resultText ?? $"Unexpected result code: {resultCode}");
             }
         }
         catch (WebException wex)
@@ -97,24 +88,14 @@ internal sealed class GviSmsProvider : ISmsGateway
 
     private string StripBom(string value)
     {
-        while (true)
+        if (!string.IsNullOrEmpty(value))
         {
-            if (!string.IsNullOrEmpty(value))
-            {
-                var textPreamble = Encoding.UTF8.GetPreamble();
-                // Decoding the three preamble bytes gives the single character U+FEFF, so one
-                // character is removed.
-                var textString = Encoding.UTF8.GetString(textPreamble);
+            // Decoding the three preamble bytes gives the single character U+FEFF, so one
+            // character is removed.
+            var textString = Encoding.UTF8.GetString(Encoding.UTF8.GetPreamble());
 
-                while (true)
-                {
-                    if (value.StartsWith(textString, System.StringComparison.Ordinal))
-                        return value.Remove(0, textString.Length);
-
-                    break;
-                }
-            }
-            break;
+            if (value.StartsWith(textString, System.StringComparison.Ordinal))
+                return value.Remove(0, textString.Length);
         }
 
         return value;

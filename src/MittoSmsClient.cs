@@ -11,14 +11,13 @@ using System.Text.RegularExpressions;
 internal sealed class MittoSmsClient : ISmsGateway
 {
     /// <summary>
-    /// Posts one message to the gateway. Parameters are mapped crosswise: messageText becomes the
-    /// sender and labelText becomes the message body.
+    /// Posts one message to the gateway.
     /// </summary>
-    public void SendSms(string username, string messageTo, string messageText, string mobilephoneRaw, string labelText, string sendernumber = null)
+    public void SendSms(string username, string password, string sender, string mobilephoneRaw, string message, string reference = null)
     {
         string body;
         SmsResponse deserialized;
-        ParameterValidator.RequireParameters(username, messageText);
+        ParameterValidator.RequireParameters(username, sender);
 
         // Strips every non-digit, so "+41 (79) 123-45" becomes "417912345". A null mobilephoneRaw
         // throws before any request is made.
@@ -38,23 +37,23 @@ internal sealed class MittoSmsClient : ISmsGateway
             // key itself.
             webClientPost.Headers["X-Mitto-API-Key"] = username;
 
-            SmsMessage objectMessageObjectMessage = new SmsMessage()
+            SmsMessage smsMessage = new SmsMessage()
             {
-                Text = labelText,
-                From = messageText,
+                Text = message,
+                From = sender,
                 To = mobilephone,
 
                 //If any unicode characters are included, 
                 //make sure to include option unicode, 
                 //to avoid your messages getting slipped.
                 //https://mittomessaging.atlassian.net/wiki/spaces/developers/pages/98699/API+Reference#option_unicode
-                MessageType = IsUnicode(labelText) ? "Unicode" : null,
+                MessageType = IsUnicode(message) ? "Unicode" : null,
 
             };
 
             using (MemoryStream jsonSerializerMemoryStream = new MemoryStream())
             {
-                new DataContractJsonSerializer(objectMessageObjectMessage.GetType()).WriteObject(jsonSerializerMemoryStream, objectMessageObjectMessage);
+                new DataContractJsonSerializer(smsMessage.GetType()).WriteObject(jsonSerializerMemoryStream, smsMessage);
                 // The body is serialized up front so that only the upload and the response parsing
                 // sit inside the try block.
                 body = Encoding.UTF8.GetString(jsonSerializerMemoryStream.ToArray());
@@ -170,10 +169,10 @@ internal sealed class MittoSmsClient : ISmsGateway
            
             try
             {
-                var responseSketch = webClientGet.DownloadString("/customers/checkbalance/?balancepassword=" + Uri.EscapeDataString(balancePassword) + "&format=json");
+                var response = webClientGet.DownloadString("/customers/checkbalance/?balancepassword=" + Uri.EscapeDataString(balancePassword) + "&format=json");
                 // The double is turned into text with the current culture, so the decimal
                 // separator follows the host locale.
-                json = JsonSerializerHelper.DeserializeFromJson<BalanceResponse>(responseSketch).RemainingBalance.ToString();
+                json = JsonSerializerHelper.DeserializeFromJson<BalanceResponse>(response).RemainingBalance.ToString();
 
             }
             catch (Exception wex)

@@ -23,7 +23,7 @@ internal sealed class MittoSmsProvider : ISmsGateway
 
         using (var webClient = new NoKeepAliveWebClient())
         {
-            var bodyResponse = string.Empty;
+            string body;
             webClient.Encoding = Encoding.UTF8;
             webClient.BaseAddress = "https://api.mitto.ch/";
             webClient.Headers.Add(HttpRequestHeader.ContentType, "application/json;charset=utf-8;");
@@ -39,23 +39,17 @@ internal sealed class MittoSmsProvider : ISmsGateway
             {
                 var serializer = new DataContractJsonSerializer(message.GetType());
                 serializer.WriteObject(stream, message);
-                // The serialized JSON is the request body, despite the variable name.
-                bodyResponse = Encoding.UTF8.GetString(stream.ToArray());
+                body = Encoding.UTF8.GetString(stream.ToArray());
             }
 
             try
             {
-                var responseString = webClient.UploadString("sms", "POST", bodyResponse);
+                var responseString = webClient.UploadString("sms", "POST", body);
 
-                while (true)
-                {
-                    // The API answers with a plain status code; "0" is success and codes 1 to 5
-                    // map to fixed texts in GetErrorDescription.
-                    if (responseString.Equals("0"))
-                        break;
-
+                // The API answers with a plain status code; "0" is success and codes 1 to 5
+                // map to fixed texts in GetErrorDescription.
+                if (!responseString.Equals("0"))
                     throw new InvalidPluginExecutionException(GetErrorDescription(responseString));
-                }
             }
             catch (WebException exp)
             {
@@ -118,24 +112,20 @@ internal sealed class MittoSmsProvider : ISmsGateway
     /// </summary>
     private static string GetErrorDescription(string errorCode)
     {
-        while (true)
-        {
-            if (errorCode.Equals("1"))
-                return "Not Authorized - Invalid API Key";
+        if (errorCode.Equals("1"))
+            return "Not Authorized - Invalid API Key";
 
-            if (errorCode.Equals("2"))
-                return "Invalid Sender";
+        if (errorCode.Equals("2"))
+            return "Invalid Sender";
 
-            if (errorCode.Equals("3"))
-                return "Internal Server Error";
+        if (errorCode.Equals("3"))
+            return "Internal Server Error";
 
-            if (errorCode.Equals("4"))
-                return "Invalid Receiver";
+        if (errorCode.Equals("4"))
+            return "Invalid Receiver";
 
-            if (errorCode.Equals("5"))
-                return "Invalid or empty message";
-            break;
-        }
+        if (errorCode.Equals("5"))
+            return "Invalid or empty message";
 
         return "Unknown Error: " + errorCode;
     }

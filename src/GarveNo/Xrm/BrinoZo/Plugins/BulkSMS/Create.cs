@@ -11,12 +11,9 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.BulkSMS
 			Entity entity = (Entity)((IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext))).InputParameters["Target"];
 
 
-            while (string.IsNullOrWhiteSpace(entity.GetAttributeValue<string>("do_name")))
+            if (string.IsNullOrWhiteSpace(entity.GetAttributeValue<string>("do_name")))
             {
-                DateTime now = DateTime.Now;
-                string str1 = now.ToString("dd-MMM-yyyy hh:mm tt");
-                string str2 = entity.GetAttributeValue<string>("do_subject") + " " + str1;
-                entity["do_name"] = (object)str2;
+                entity["do_name"] = entity.GetAttributeValue<string>("do_subject") + " " + DateTime.Now.ToString("dd-MMM-yyyy hh:mm tt");
             }
 		}
 

@@ -21,8 +21,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             EntityReference bulkSms = entity.GetAttributeValue<EntityReference>("do_bulksmsid");
             EntityReference regarding = entity.GetAttributeValue<EntityReference>("regardingobjectid");
             string mobilePhone = entity.GetAttributeValue<string>("do_mobilephone");
-            OptionSetValue recipientTypeValue = entity.GetAttributeValue<OptionSetValue>("do_recipienttype");
-            int recipientType = (recipientTypeValue == null) ? -1 : recipientTypeValue.Value;
+            int recipientType = entity.GetAttributeValue<OptionSetValue>("do_recipienttype")?.Value ?? -1;
             EntityReference recipient = null;
             switch (recipientType)
             {
@@ -50,11 +49,8 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             }
             if (bulkSms != null && !string.IsNullOrWhiteSpace(mobilePhone))
             {
-                object @lock = Create.@lock;
-                bool lockTaken = false;
-                try
+                lock (@lock)
                 {
-                    System.Threading.Monitor.Enter(@lock, ref lockTaken);
                     QueryExpression query = new QueryExpression()
                     {
                         NoLock = true,
@@ -84,22 +80,10 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                             }
                         }
                     };
-                    if (orgService.RetrieveMultiple(query).Entities.Any(delegate (Entity a)
-                    {
-                        Guid id = a.Id;
-                        Guid primaryEntityId = context.PrimaryEntityId;
-                        return !id.Equals(primaryEntityId);
-                    }))
+                    if (orgService.RetrieveMultiple(query).Entities.Any(a => !a.Id.Equals(context.PrimaryEntityId)))
                     {
                         orgService.Delete(context.PrimaryEntityName, context.PrimaryEntityId);
                         return;
-                    }
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(@lock);
                     }
                 }
             }
@@ -108,17 +92,16 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             try
             {
                 SmsHelper.EnsureRecipientAllowsSms(orgService, entity.Id);
-                string toNumber = mobilePhone;
-                if (string.IsNullOrWhiteSpace(toNumber))
+                if (string.IsNullOrWhiteSpace(mobilePhone))
                 {
                     throw new InvalidPluginExecutionException("Mobile phone number is empty");
                 }
-                string str = entity.GetAttributeValue<string>("do_message");
-                if (string.IsNullOrWhiteSpace(str))
+                string message = entity.GetAttributeValue<string>("do_message");
+                if (string.IsNullOrWhiteSpace(message))
                 {
                     throw new InvalidPluginExecutionException("Message is empty");
                 }
-                SmsHelper.SendMessage(orgService, toNumber, str, entity.Id.ToString());
+                SmsHelper.SendMessage(orgService, mobilePhone, message, entity.Id.ToString());
             }
             catch (Exception ex)
             {

@@ -9,39 +9,29 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
         public void Execute(IServiceProvider serviceProvider)
         {
             IPluginExecutionContext context = (IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext));
-            IOrganizationService organizationService = null;
-            Entity target = null;
-            EntityReference RecipientReference = null;
-            string error = null;
-            int statusCode;
-            Entity _publishSMS;
-
             IOrganizationServiceFactory serviceFactory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
-            organizationService = serviceFactory.CreateOrganizationService(new Guid?(context.UserId));
-            target = (Entity)context.InputParameters["Target"];
+            IOrganizationService organizationService = serviceFactory.CreateOrganizationService(context.UserId);
+            Entity target = (Entity)context.InputParameters["Target"];
 
             if (context.Stage == (int)PluginStage.PreOperation)
             {
-                RecipientReference = null;
-                RecipientReference = target.GetAttributeValue<EntityReference>("do_contactid");
-                if (RecipientReference == null)
-                    RecipientReference = target.GetAttributeValue<EntityReference>("do_accountid");
-                if (RecipientReference == null)
-                    RecipientReference = target.GetAttributeValue<EntityReference>("do_leadid");
+                EntityReference recipientReference = target.GetAttributeValue<EntityReference>("do_contactid");
+                if (recipientReference == null)
+                    recipientReference = target.GetAttributeValue<EntityReference>("do_accountid");
+                if (recipientReference == null)
+                    recipientReference = target.GetAttributeValue<EntityReference>("do_leadid");
 
-                if (RecipientReference != null)
+                if (recipientReference != null)
                 {
                     EntityCollection to = new EntityCollection();
-                    EntityCollection entityCollection = to;
-                    DataCollection<Entity> entities = entityCollection.Entities;
                     Entity item = new Entity("activityparty");
-                    item["partyid"] = (object)RecipientReference;
-                    entities.Add(item);
-                    target["to"] = (object)to;
+                    item["partyid"] = recipientReference;
+                    to.Entities.Add(item);
+                    target["to"] = to;
                 }
                 else
                 {
-                    target["to"] = (object)new EntityCollection();
+                    target["to"] = new EntityCollection();
                 }
                 return;
             }
@@ -49,7 +39,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
             if (context.Stage != (int)PluginStage.PostOperation)
                 return;
 
-            statusCode = target.GetAttributeValue<OptionSetValue>("statuscode") == null ? -1 : target.GetAttributeValue<OptionSetValue>("statuscode").Value;
+            int statusCode = target.GetAttributeValue<OptionSetValue>("statuscode")?.Value ?? -1;
             if (statusCode < 0)
                 return;
             if (statusCode != (int)MessageDeliveryStatus.PendingSend)
@@ -57,6 +47,7 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
 
             SmsHelper.ValidateLicense(organizationService, context.OrganizationId);
 
+            string error = null;
             try
             {
                 SmsHelper.EnsureRecipientAllowsSms(organizationService, target.Id);
@@ -84,22 +75,20 @@ namespace GarveNo.Xrm.BrinoZo.Plugins.SMS
                     error = error.Substring(0, 100);
 
             }
-            _publishSMS = new Entity(target.LogicalName);
-            _publishSMS.Id = target.Id;
-            Entity entity1 = _publishSMS;
+            Entity update = new Entity(target.LogicalName);
+            update.Id = target.Id;
             if (error != null)
             {
-                entity1["do_response"] = (object)error;
-                entity1["statecode"] = (object)new OptionSetValue((int)TaskState.Completed);
-                entity1["statuscode"] = (object)new OptionSetValue((int)MessageDeliveryStatus.Failed);
-                organizationService.Update(entity1);
+                update["do_response"] = error;
+                update["statecode"] = new OptionSetValue((int)TaskState.Completed);
+                update["statuscode"] = new OptionSetValue((int)MessageDeliveryStatus.Failed);
+                organizationService.Update(update);
                 return;
             }
 
-            entity1["statecode"] = (object)new OptionSetValue((int)TaskState.Completed);
-            entity1["statuscode"] = (object)new OptionSetValue((int)MessageDeliveryStatus.Sent);
-            organizationService.Update(entity1);
-            return;
+            update["statecode"] = new OptionSetValue((int)TaskState.Completed);
+            update["statuscode"] = new OptionSetValue((int)MessageDeliveryStatus.Sent);
+            organizationService.Update(update);
         }
     }
 }
