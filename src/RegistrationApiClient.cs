@@ -99,7 +99,7 @@ public abstract class RegistrationApiClient
             var request = WebRequest.CreateHttp(string.Format(_licenseApiBaseAddress, action));
             request.KeepAlive = false;
             request.Method = method;
-            request.UserAgent = string.Format(Routes.DecryptedSetting, productCode);
+            request.UserAgent = string.Format(Routes.UserAgent, productCode);
             request.ContentType = "application/json";
             request.ContentLength = payload.Length;
             request.Accept = "application/json";

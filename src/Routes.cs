@@ -10,5 +10,5 @@ internal static class Routes
     internal const string UpdatePaymentMethodRoute = "$do/UpdatePaymentMethod";
     internal const string ActivateAction = "Activate";
 
-    internal static readonly string DecryptedSetting = "GarveNo.Xrm.BrinoZo";
+    internal static readonly string UserAgent = "GarveNo.Xrm.BrinoZo";
 }

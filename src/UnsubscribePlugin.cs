@@ -18,15 +18,10 @@ public abstract class UnsubscribePlugin : IPlugin
     protected UnsubscribePlugin(ISolutionInfoProvider productInfo, bool useSecondaryClient = true)
     {
         ProductInfo = productInfo;
-        switch (useSecondaryClient)
-        {
-            case true:
-                Service = new SecondaryRegistrationClient();
-                break;
-            default:
-                Service = new PrimaryRegistrationClient();
-                break;
-        }
+        if (useSecondaryClient)
+            Service = new SecondaryRegistrationClient();
+        else
+            Service = new PrimaryRegistrationClient();
     }
 
     public void Execute(IServiceProvider serviceProvider)
