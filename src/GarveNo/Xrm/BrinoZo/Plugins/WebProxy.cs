@@ -81,9 +81,9 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
         {
             return exception.Message;
         }
-        internal static bool IsEqual(string text, string text2)
+        internal static bool IsEqual(string text, string other)
         {
-            return text == text2;
+            return text == other;
         }
         internal static InvalidPluginExecutionException CreatePluginException(string message)
         {
@@ -121,9 +121,9 @@ namespace GarveNo.Xrm.BrinoZo.Plugins
         {
             return entityCollection.Entities;
         }
-        internal static string ConcatStrings(string str0, string str1, string str2)
+        internal static string ConcatStrings(string first, string second, string third)
         {
-            return str0 + str1 + str2;
+            return first + second + third;
         }
         internal static void SetAttribute(Entity entity, string attributeName, object value)
         {
