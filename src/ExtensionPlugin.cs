@@ -19,8 +19,8 @@ public abstract class ExtensionPlugin : PluginBase
         System.Collections.Generic.Dictionary<string, string> parameters);
 
     /// <summary>
-    /// When useSecondaryClient is true (the default) the secondary client is used, otherwise the primary
-    /// one.
+    /// When useSecondaryClient is true (the default) the secondary client is used, otherwise the
+    /// primary one.
     /// </summary>
     protected ExtensionPlugin(ISolutionInfoProvider solutionInfo, bool useSecondaryClient = true) : base(solutionInfo) =>
         Licensing = useSecondaryClient ? (RegistrationApiClient)new SecondaryRegistrationClient() : new PrimaryRegistrationClient();
